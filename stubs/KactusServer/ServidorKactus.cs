@@ -89,11 +89,12 @@ namespace KactusServer
                     var respuesta = codificador.WriteMessage(Despachar(servicio, peticion), int.MaxValue, buffers);
                     var sobre = new MemoryStream();
                     sobre.WriteByte(0x06);
-                    for (uint tamano = (uint)respuesta.Count; ; tamano >>= 7)
+                    uint tamano = (uint)respuesta.Count;
+                    for (; tamano >= 0x80; tamano >>= 7)
                     {
-                        sobre.WriteByte((byte)(tamano < 0x80 ? tamano : (tamano & 0x7F) | 0x80));
-                        if (tamano < 0x80) break;
+                        sobre.WriteByte((byte)(tamano | 0x80));
                     }
+                    sobre.WriteByte((byte)tamano);
                     sobre.Write(respuesta.Array, respuesta.Offset, respuesta.Count);
                     red.Write(sobre.ToArray());
                 }
