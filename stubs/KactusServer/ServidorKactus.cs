@@ -1,14 +1,17 @@
 // Stand-in for the Kactus application server: serves IKNmCnObrWCF on 127.0.0.1 over net.tcp
-// (.NET Message Framing, SecurityMode.None, binary session encoding), written here because no WCF server package is served.
+// (.NET Message Framing, SecurityMode.Transport over TLS with a self-signed certificate for localhost, binary session encoding), written here because no WCF server package is served.
 // Behind each connection (a WCF session) stands one ServicioKactus.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Threading;
@@ -28,6 +31,18 @@ namespace KactusServer
             listener = new TcpListener(IPAddress.Loopback, puerto);
             listener.Start();
             new Thread(Aceptar) { IsBackground = true }.Start();
+        }
+
+        // Certificado autofirmado para localhost, creado una vez por proceso.
+        public static readonly X509Certificate2 Certificado = CrearCertificado();
+
+        private static X509Certificate2 CrearCertificado()
+        {
+            var solicitud = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var nombres = new SubjectAlternativeNameBuilder();
+            nombres.AddDnsName("localhost");
+            solicitud.CertificateExtensions.Add(nombres.Build());
+            return solicitud.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
         }
 
         public int Puerto => ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -66,8 +81,9 @@ namespace KactusServer
             try
             {
                 cliente.NoDelay = true;
-                var red = cliente.GetStream();
-                // Preámbulo: versión 00 01 00, modo 01 02, via 02 + tamaño + URI, codificación 03 08, fin 0C.
+                Stream red = cliente.GetStream();
+                // Preámbulo: versión 00 01 00, modo 01 02, via 02 + tamaño + URI, codificación 03 08,
+                // pedido de TLS 09 (respuesta 0A y negociación TLS), fin 0C. Sin TLS no se atiende.
                 int registro;
                 while ((registro = red.ReadByte()) != 0x0C)
                 {
@@ -76,8 +92,19 @@ namespace KactusServer
                         case 0x00: Leer(red, 2); break;
                         case 0x01: case 0x03: Leer(red, 1); break;
                         case 0x02: Leer(red, LeerTamano(red)); break;
+                        case 0x09:
+                            Leer(red, LeerTamano(red));
+                            red.WriteByte(0x0A);
+                            var tls = new SslStream(red);
+                            tls.AuthenticateAsServer(Certificado);
+                            red = tls;
+                            break;
                         default: return;
                     }
+                }
+                if (!(red is SslStream))
+                {
+                    return;
                 }
                 red.WriteByte(0x0B);
                 var codificador = new BinaryMessageEncodingBindingElement().CreateMessageEncoderFactory().CreateSessionEncoder();

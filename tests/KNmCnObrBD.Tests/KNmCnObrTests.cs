@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -11,6 +12,11 @@ namespace KNmCnObrBD.Tests
     {
         private ServidorKactus servidor = new ServidorKactus(0);
 
+        public KNmCnObrTests()
+        {
+            File.WriteAllText("kactus.pem", ServidorKactus.Certificado.ExportCertificatePem());
+        }
+
         public void Dispose()
         {
             servidor.Detener();
@@ -19,7 +25,7 @@ namespace KNmCnObrBD.Tests
         private KNmCnObr Conectar()
         {
             var bridge = new KNmCnObr();
-            bridge.Set_Appserver("127.0.0.1", servidor.Puerto.ToString());
+            bridge.Set_Appserver("localhost", servidor.Puerto.ToString());
             Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "clave" }, out object datos, out string error));
             return bridge;
         }
@@ -29,13 +35,21 @@ namespace KNmCnObrBD.Tests
         {
             using (var bridge = new KNmCnObr())
             {
-                bridge.Set_Appserver("127.0.0.1", servidor.Puerto.ToString());
+                bridge.Set_Appserver("localhost", servidor.Puerto.ToString());
 
                 Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "clave" }, out object datos, out string error));
                 Assert.Equal(new object[] { "admin" }, datos);
 
                 Assert.Equal(1, bridge.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
                 Assert.Equal("Usuario no indicado", error);
+            }
+
+            // El certificado del servidor nombra a localhost: por 127.0.0.1 el bridge no lo acepta.
+            using (var bridge = new KNmCnObr())
+            {
+                bridge.Set_Appserver("127.0.0.1", servidor.Puerto.ToString());
+                Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "clave" }, out object datos, out string error));
+                Assert.Contains("localhost", error);
             }
 
             // Un puerto donde nada escucha: la rama del propio bridge devuelve 0 con el texto del error de conexión.
@@ -155,7 +169,7 @@ namespace KNmCnObrBD.Tests
             }
             using (var bridge = new KNmCnObr())
             {
-                bridge.Set_Appserver("127.0.0.1", servidor.Puerto.ToString());
+                bridge.Set_Appserver("localhost", servidor.Puerto.ToString());
                 var ex = Assert.Throws<COMException>(() => bridge.ActualizarSalidas("NM001"));
                 Assert.Equal("Sesion no iniciada: ingrese con ProgramLogin", ex.Message);
             }
