@@ -12,7 +12,7 @@ namespace KNmCnObrBD.Tests
     {
         private ServidorKactus servidor = new ServidorKactus(0);
 
-        public KNmCnObrTests()
+        static KNmCnObrTests()
         {
             File.WriteAllText("kactus.pem", ServidorKactus.Certificado.ExportCertificatePem());
         }
