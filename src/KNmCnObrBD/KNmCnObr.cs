@@ -16,8 +16,8 @@ namespace KNmCnObrBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -457,17 +457,17 @@ namespace KNmCnObrBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmCnObrWCF>(valueA, valueB).Channel;        
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
+            com = new ServiceWrapper<IKNmCnObrWCF>(pStServidor, pStPuerto).Channel;        
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
@@ -494,7 +494,7 @@ namespace KNmCnObrBD
     [ComVisible(true), Guid("930627C1-1292-4DED-8013-1E3FF006E76A")]
     public interface IComBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
