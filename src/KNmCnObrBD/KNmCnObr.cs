@@ -62,19 +62,19 @@ namespace KNmCnObrBD
             {
                 Params = "";
             }
-            object[] mObject;
+            object[] mParams;
             if ((Params is object[]) && !(Params is DBNull))
             {
-                mObject = (object[])Params;
+                mParams = (object[])Params;
             }
             else
             {
-                mObject = new object[1];
-                mObject[0] = Params;
+                mParams = new object[1];
+                mParams[0] = Params;
             }
             try
             {
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mObject, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -85,14 +85,14 @@ namespace KNmCnObrBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mObject, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException exception)
             {
                 this.InicializaServer();
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mObject, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -103,19 +103,19 @@ namespace KNmCnObrBD
         }
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] mObject;
+            object[] mData;
             if (!(Data is DBNull))
             {
-                mObject = (object[])Data;
+                mData = (object[])Data;
             }
             else
             {
-                mObject = new object[1];
-                mObject[0] = "";
+                mData = new object[1];
+                mData[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, mObject);
+                return com.AS_DataRequest(ProviderName, mData);
             }
             catch (System.ServiceModel.FaultException ex)
             { 
@@ -124,7 +124,7 @@ namespace KNmCnObrBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 this.InicializaServer();
-                return com.AS_DataRequest(ProviderName, mObject);
+                return com.AS_DataRequest(ProviderName, mData);
             }
             catch (TimeoutException exception)
             {
@@ -347,8 +347,8 @@ namespace KNmCnObrBD
         {
             try
             {
-                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] _pDataOUT);
-                pDataOUT = _pDataOUT;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] mpDataOUT);
+                pDataOUT = mpDataOUT;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -371,9 +371,7 @@ namespace KNmCnObrBD
         {
             try
             {
-                int RESULT = com.GenerarRMT((object[])pDataIN);
-
-                return RESULT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
