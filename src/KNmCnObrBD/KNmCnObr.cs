@@ -32,14 +32,14 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 var result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 
                 return result == null ? DBNull.Value : result;
             }
-            catch (TimeoutException exception)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 var result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -63,7 +63,7 @@ namespace KNmCnObrBD
                 Params = "";
             }
             object[] mParams;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 mParams = (object[])Params;
             }
@@ -82,14 +82,14 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
                 Params = "";
                 return result;
             }
-            catch (TimeoutException exception)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mParams, ref OwnerData);
@@ -121,7 +121,7 @@ namespace KNmCnObrBD
             { 
                 throw new System.Runtime.InteropServices.COMException(ex.Message); 
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_DataRequest(ProviderName, mData);
@@ -145,7 +145,7 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetProviderNames();
@@ -169,7 +169,7 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -193,7 +193,7 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -426,7 +426,7 @@ namespace KNmCnObrBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 int Result = com.EjecutarSQL((object[])pDataIN, out object[] mpDataOUT, out pStError);
@@ -434,7 +434,7 @@ namespace KNmCnObrBD
                 
                 return Result;
             }
-            catch (TimeoutException exception)
+            catch (TimeoutException)
             {
                 this.InicializaServer();
                 int Result = com.EjecutarSQL((object[])pDataIN, out object[] mpDataOUT, out pStError);
